@@ -67,8 +67,7 @@ namespace GARLAVIO
             SqlDataAdapter da;
             int rw, cl;
 
-            // EstatusCas is not reset inside the loop, so an unknown status inherits the text of
-            // the previous row, or "PorAsignar" for the first row.
+            // Each locker starts from "PorAsignar", the text that an unknown status keeps.
             String EstatusCas = "PorAsignar";
             String vMostrar = "SELECT ID,Casillero,CoordenadaX,CoordenadaY,EstatusCas,EstatusA,Orden,GARLAVIOCasilleros.Cliente,GARLAVIOCasilleros.Membresia,casillerotag,ISNULL(PersonalNombres,'') +' '+ISNULL(PersonalApellidoPaterno,'')+' '+ISNULL(PersonalApellidoMaterno,'') AS Nombre,Socio, Cilindro";
 
@@ -88,6 +87,7 @@ namespace GARLAVIO
                     rw = int.Parse(fila["CoordenadaX"].ToString());
                     cl = int.Parse(fila["CoordenadaY"].ToString());
                     estatus = fila["EstatusA"].ToString();
+                    EstatusCas = "PorAsignar";
 
                     if (estatus == "1")
                     {
