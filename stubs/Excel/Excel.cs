@@ -16,8 +16,6 @@ namespace Microsoft.Office.Interop.Excel
 
     public class Application
     {
-        private bool userControl;
-
         public Application()
         {
             Workbooks = new Workbooks();
@@ -29,10 +27,8 @@ namespace Microsoft.Office.Interop.Excel
 
         public bool UserControl
         {
-            get { return userControl; }
             set
             {
-                userControl = value;
                 if (Visible && value && Workbooks.Activo != null)
                 {
                     string archivo = Path.Combine(Path.GetTempPath(), "GARLAVIO-" + Guid.NewGuid().ToString("N") + ".xls.txt");
