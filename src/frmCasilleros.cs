@@ -356,6 +356,7 @@ namespace GARLAVIO
             lblDisponible.Text = general.cuentaDataGridView(dgvCasilleros, "4", planoID, nivel);
             lblReservado.Text = general.cuentaDataGridView(dgvCasilleros, "5", planoID, nivel);
             lblTotal.Text = "Total : " + general.cuentaEtiquetaCasilleros(dgvCasilleros, planoID);
+            dgvCasilleros.Invalidate();
         }
 
         private void nudNivel_ValueChanged(object sender, EventArgs e)
