@@ -179,10 +179,9 @@ namespace GARLAVIO
                 dgvDetalleCasillero.Columns[5].Width = 100;
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
-
+                MessageBox.Show(ex.Message);
             }
 
         }

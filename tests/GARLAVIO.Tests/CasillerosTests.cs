@@ -58,6 +58,18 @@ namespace GARLAVIO.Tests
                 Assert.Equal("12", selector.ID1);
                 Assert.False(selector.Visible);
             }
+
+            // A list that can't be read shows its error instead of staying empty.
+            BaseDatos.Ejecuta("ALTER TABLE CasillerosXML RENAME TO SinPlanos");
+            try
+            {
+                using (frmExpCasilleros selector = new frmExpCasilleros())
+                    Assert.Equal(1, Mensajes(() => selector.Show()));
+            }
+            finally
+            {
+                BaseDatos.Ejecuta("ALTER TABLE SinPlanos RENAME TO CasillerosXML");
+            }
         }
 
         [Fact]
@@ -103,6 +115,7 @@ namespace GARLAVIO.Tests
             Control<NumericUpDown>(frm, "nudNivel").Value = 2;
             Assert.Equal(new[] { "(0)", "(0)", "(0)", "(0)", "(1)" }, Cuentas());
             Assert.Equal(Color.Gray, Grid()[1, 1].Style.BackColor);
+
         }
 
         [Fact]
@@ -188,6 +201,29 @@ namespace GARLAVIO.Tests
                 reloj.Start();
                 Control<Button>(frm, "btnAbrir").PerformClick();
             }
+        }
+
+        // Runs the action and closes each message box that it shows; returns how many there were.
+        private static int Mensajes(Action accion)
+        {
+            int mensajes = 0;
+            using (Timer reloj = new Timer())
+            {
+                reloj.Interval = 50;
+                reloj.Tick += delegate
+                {
+                    foreach (Form abierta in Application.OpenForms)
+                        if (abierta.Visible && abierta.GetType().Name == "MessageBoxForm")
+                        {
+                            mensajes++;
+                            abierta.Close();
+                            return;
+                        }
+                };
+                reloj.Start();
+                accion();
+            }
+            return mensajes;
         }
 
         private string ClicEnCelda(int fila, int columna)
