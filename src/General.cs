@@ -134,9 +134,9 @@ namespace GARLAVIO
                 }
 
             }
-            catch (SqlException)
+            catch (SqlException ex)
             {
-
+                MessageBox.Show(ex.Message);
             }
         }
 
@@ -227,15 +227,15 @@ namespace GARLAVIO
                 }
 
             }
-            catch (SqlException)
+            catch (SqlException ex)
             {
-
+                MessageBox.Show(ex.Message);
             }
         }
 
         /// <summary>
-        /// True when a locker exists at (row, col) on the given level; also false when the query
-        /// fails.
+        /// True when a locker exists at (row, col) on the given level; when the query fails its
+        /// error is shown and the result is false.
         /// </summary>
         public Boolean existeData(DataGridView dgv, int row, int col, String planoID, String nivel)
         {
@@ -268,9 +268,9 @@ namespace GARLAVIO
                 }
 
             }
-            catch (SqlException)
+            catch (SqlException ex)
             {
-
+                MessageBox.Show(ex.Message);
             }
 
             return band;
@@ -278,7 +278,7 @@ namespace GARLAVIO
 
         /// <summary>
         /// Returns the EstatusA of the locker at (row, col), or 0 when there is none or the query
-        /// fails.
+        /// fails, whose error is shown.
         /// </summary>
         public int existeDatabyValue(DataGridView dgv, int row, int col,String planoID, String nivel)
         {
@@ -309,24 +309,25 @@ namespace GARLAVIO
                 }
 
             }
-            catch (SqlException)
+            catch (SqlException ex)
             {
-
+                MessageBox.Show(ex.Message);
             }
 
             return band;
         }
 
         /// <summary>
-        /// Counts ALTA lockers on every level of the layout; a failed query returns "", and
-        /// int.Parse then throws.
+        /// Counts ALTA lockers on every level of the layout; a failed query returns "", as the
+        /// counts per status do.
         /// </summary>
         public String cuentaEtiquetaCasilleros(DataGridView dgv, String planoID)
         {
             int cuentacadena = 0;
 
-            cuentacadena = int.Parse(valorConsulta("SELECT Count(0) FROM GARLAVIOCasilleros WHERE PlanoID=@planoID AND Estatus='ALTA'",
-                new SqlParameter("@planoID", planoID)));
+            if (!int.TryParse(valorConsulta("SELECT Count(0) FROM GARLAVIOCasilleros WHERE PlanoID=@planoID AND Estatus='ALTA'",
+                new SqlParameter("@planoID", planoID)), out cuentacadena))
+                return "";
 
             return cuentacadena.ToString();
         }
@@ -457,10 +458,9 @@ namespace GARLAVIO
                 excelApp.Visible = true;
                 excelApp.UserControl = true;
             }
-            catch (SqlException)
+            catch (SqlException ex)
             {
-
-
+                MessageBox.Show(ex.Message);
             }
 
         }

@@ -116,6 +116,17 @@ namespace GARLAVIO.Tests
             Assert.Equal(new[] { "(0)", "(0)", "(0)", "(0)", "(1)" }, Cuentas());
             Assert.Equal(Color.Gray, Grid()[1, 1].Style.BackColor);
 
+            // Counts that can't be read leave the labels blank instead of failing.
+            BaseDatos.Ejecuta("ALTER TABLE GARLAVIOCasilleros RENAME TO SinCasilleros");
+            try
+            {
+                Mensajes(() => Control<NumericUpDown>(frm, "nudNivel").Value = 1);
+                Assert.Equal("Total : ", Control<Label>(frm, "lblTotal").Text);
+            }
+            finally
+            {
+                BaseDatos.Ejecuta("ALTER TABLE SinCasilleros RENAME TO GARLAVIOCasilleros");
+            }
         }
 
         [Fact]
