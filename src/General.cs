@@ -1,10 +1,8 @@
 using System;
 using System.Data;
-using System.Data.Odbc;
 using System.Data.SqlClient;
 using System.Drawing;
 using System.Windows.Forms;
-using System.Reflection;
 
 namespace GARLAVIO
 {
@@ -26,7 +24,7 @@ namespace GARLAVIO
         {
             Color Casillero;
             Color colorLetra = usuario ? Color.LightSteelBlue : Color.WhiteSmoke;
-            Color superficie = usuario ? Color.WhiteSmoke : Color.WhiteSmoke;
+            Color superficie = Color.WhiteSmoke;
 
             for (int cI = 0; cI < dgv.ColumnCount; cI++)
             {
@@ -56,7 +54,6 @@ namespace GARLAVIO
             string estatus = "";
             Color Casillero = Color.WhiteSmoke;
             Color colorLetra = usuario ? Color.LightSteelBlue : Color.WhiteSmoke;
-            Color superficie = usuario ? Color.White : Color.WhiteSmoke;
 
             DataSet ds = new DataSet();
             DataTable dt = new DataTable();
@@ -71,7 +68,6 @@ namespace GARLAVIO
             String EstatusCas = "PorAsignar";
             String vMostrar = "SELECT ID,Casillero,CoordenadaX,CoordenadaY,EstatusCas,EstatusA,Orden,GARLAVIOCasilleros.Cliente,GARLAVIOCasilleros.Membresia,casillerotag,ISNULL(PersonalNombres,'') +' '+ISNULL(PersonalApellidoPaterno,'')+' '+ISNULL(PersonalApellidoMaterno,'') AS Nombre,Socio, Cilindro";
 
-            DataRow dr;
             try
             {
 
@@ -396,7 +392,7 @@ namespace GARLAVIO
             Microsoft.Office.Interop.Excel._Worksheet worksheet;
             Microsoft.Office.Interop.Excel.Range rango;
 
-            int cont = 4, linea = 1;
+            int cont = 4;
 
             try
             {
