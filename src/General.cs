@@ -142,11 +142,11 @@ namespace GARLAVIO
         /// </summary>
         public String cuentaDataGridView(DataGridView dgv, String valor, String planoID, String nivel)
         {
-            String coordenadaC = valorConsulta("SELECT count(0) FROM GARLAVIOCasilleros WHERE PlanoID=@planoID AND EstatusA=@valor AND Orden=@nivel",
+            String cuenta = valorConsulta("SELECT count(0) FROM GARLAVIOCasilleros WHERE PlanoID=@planoID AND EstatusA=@valor AND Orden=@nivel",
                 new SqlParameter("@planoID", planoID),
                 new SqlParameter("@valor", valor),
                 new SqlParameter("@nivel", nivel));
-            return "(" + coordenadaC + ")";
+            return "(" + cuenta + ")";
         }
 
         /// <summary>
@@ -330,13 +330,13 @@ namespace GARLAVIO
 
         public void limpiatool(DataGridView dgv)
         {
-            int int1, int2;
+            int cl, rw;
 
-            for (int1 = 0; int1 < dgv.ColumnCount; int1++)
+            for (cl = 0; cl < dgv.ColumnCount; cl++)
             {
-                for (int2 = 0; int2 < dgv.RowCount; int2++)
+                for (rw = 0; rw < dgv.RowCount; rw++)
                 {
-                    dgv[int1, int2].ToolTipText = "Espacio Libre";
+                    dgv[cl, rw].ToolTipText = "Espacio Libre";
                 }
             }
         }
@@ -348,29 +348,29 @@ namespace GARLAVIO
         public void actualizaTablaSQL(DataGridView dgv, String ID)
         {
 
-            String coordenada, vFind, vPlanoID;
+            String cuenta, vFind, vEstatusA;
 
-            int int1, int2;
+            int cl, rw;
 
-            for (int1 = 0; int1 < dgv.ColumnCount; int1++)
+            for (cl = 0; cl < dgv.ColumnCount; cl++)
             {
-                for (int2 = 0; int2 < dgv.RowCount; int2++)
+                for (rw = 0; rw < dgv.RowCount; rw++)
                 {
                     vFind = " FROM GARLAVIOCasilleros WHERE PlanoID=@planoID  AND CoordenadaX=@coordenadaX AND CoordenadaY=@coordenadaY";
 
-                    coordenada = valorConsulta("SELECT Count(0)" + vFind,
+                    cuenta = valorConsulta("SELECT Count(0)" + vFind,
                         new SqlParameter("@planoID", ID),
-                        new SqlParameter("@coordenadaX", int2),
-                        new SqlParameter("@coordenadaY", int1));
+                        new SqlParameter("@coordenadaX", rw),
+                        new SqlParameter("@coordenadaY", cl));
                     // An empty result from a failed query makes int.Parse throw here.
-                    if (int.Parse(coordenada) > 0)
+                    if (int.Parse(cuenta) > 0)
                     {
-                        vPlanoID = valorConsulta("SELECT EstatusA" + vFind,
+                        vEstatusA = valorConsulta("SELECT EstatusA" + vFind,
                             new SqlParameter("@planoID", ID),
-                            new SqlParameter("@coordenadaX", int2),
-                            new SqlParameter("@coordenadaY", int1));
+                            new SqlParameter("@coordenadaX", rw),
+                            new SqlParameter("@coordenadaY", cl));
 
-                        dgv[int1, int2].Value = vPlanoID;
+                        dgv[cl, rw].Value = vEstatusA;
                     }
 
                 }

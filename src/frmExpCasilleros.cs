@@ -162,12 +162,12 @@ namespace GARLAVIO
         {
             try
             {
-                string cCodEmpr;
+                string vConsulta;
 
                 // ID is converted to varchar so the text filter below can apply LIKE to the Plano
                 // column.
-                cCodEmpr = "SELECT convert(varchar,ID) AS Plano,Seccion,Ubicacion,NumFilas AS Filas,NumColumnas AS Columnas,NumCreados AS 'No Casilleros' FROM CasillerosXML";
-                da = new SqlDataAdapter(cCodEmpr, ConexionSQL.Conexion());
+                vConsulta = "SELECT convert(varchar,ID) AS Plano,Seccion,Ubicacion,NumFilas AS Filas,NumColumnas AS Columnas,NumCreados AS 'No Casilleros' FROM CasillerosXML";
+                da = new SqlDataAdapter(vConsulta, ConexionSQL.Conexion());
                 dt = new DataTable();
                 da.Fill(dt);
                 dgvDetalleCasillero.DataSource = dt;
