@@ -8,7 +8,6 @@ namespace GARLAVIO
             #region datos
             string[,] array_encriptacion = new string[131, 8]; 
             string[] array_secuencia = new string[cadena.Length / 2]; 
-            string secuencia = cadena; ; 
             string letra_encriptada = "";
             #endregion
             string retorno;
@@ -1073,18 +1072,18 @@ namespace GARLAVIO
                 int y;
                 int x;
                 y = 0;
-                for (int contador = 0; contador <= (secuencia.Length) - 2; contador += 2)
+                for (int contador = 0; contador <= cadena.Length - 2; contador += 2)
                 {
                     if (y == 7)
                     {
                         y = 0;
                     }
-                    array_secuencia[y] = secuencia.Substring(suma, 2);                    
+                    array_secuencia[y] = cadena.Substring(suma, 2);                    
                     for (x = 0; x != array_encriptacion.GetLength(0); x++)
                     {
                         if (array_encriptacion[x, y + 1] == array_secuencia[y])
                         {
-                            letra_encriptada += array_encriptacion[x, 0].ToString();
+                            letra_encriptada += array_encriptacion[x, 0];
                         }
                     }
                     suma += 2;

@@ -204,8 +204,8 @@ namespace GARLAVIO
                 if (textBox1.Text != "")
                 {
                     // Matches the typed text anywhere in either the layout number or the section.
-                    this.dt.DefaultView.RowFilter = "Plano like" + " '%" + textBox1.Text.ToString() +
-                                    "%'" + " OR Seccion like" + " '%" + textBox1.Text.ToString() + "%'";
+                    this.dt.DefaultView.RowFilter = "Plano like" + " '%" + textBox1.Text +
+                                    "%'" + " OR Seccion like" + " '%" + textBox1.Text + "%'";
                 }
                 else
                     this.dt.DefaultView.RowFilter = "Plano=Plano OR Seccion=Seccion";
