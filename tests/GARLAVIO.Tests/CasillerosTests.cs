@@ -10,8 +10,8 @@ using Xunit;
 namespace GARLAVIO.Tests
 {
     /// <summary>
-    /// Each job as a user runs it: through the main window and the picker, on the data that
-    /// BaseDatos lays before each test.
+    /// What the program does, as a user runs it: through the main window and the picker, on the
+    /// data that BaseDatos lays before each test.
     /// </summary>
     [Collection("BaseDatos")]
     public class CasillerosTests : IDisposable
